@@ -132,15 +132,15 @@ public static class Engine {
                 long total = 0; int read;
                 while ((read = gzip.Read(buffer, 0, buffer.Length)) > 0) {
                     output.Write(buffer, 0, read); total += read;
-                    // Progress runs from 60 toward 88 as total approaches 29536256. For example,
-                    // 14768128 bytes gives 60 + 14 = 74.
-                    progress(60 + (int)(total * 28 / 29536256L), SetupLanguage.T("Распаковываем лаунчер"));
+                    // Progress runs from 60 toward 88 as total approaches Package.LauncherSize. For
+                    // example, half of it gives 60 + 14 = 74.
+                    progress(60 + (int)(total * 28 / Package.LauncherSize), SetupLanguage.T("Распаковываем лаунчер"));
                 }
                 output.Flush(true);
             }
                 // The hash is checked before Replace, so a corrupt payload never overwrites the
                 // existing launcher. The finally block removes the rejected temporary file.
-                if (Hash(temporary) != "db59fdccf808d3c79d7372c11fae3a85a3aaaa081dabb2c57311c3479ad88a15") throw new IOException(SetupLanguage.T("Установщик повреждён. Скопируй его заново."));
+                if (Hash(temporary) != Package.LauncherHash) throw new IOException(SetupLanguage.T("Установщик повреждён. Скопируй его заново."));
             }
             Replace(temporary, launcher);
             progress(89, SetupLanguage.T("Сохраняем версию ") + installedVersionText);
@@ -277,7 +277,7 @@ public static class Engine {
         Directory.CreateDirectory(directory); string path = Path.Combine(directory, "MicrosoftEdgeWebview2Setup.exe");
         try {
             WriteResource("webview", path);
-            if (Hash(path) != "cf2f2445fef0c5c14e372045f84998771eeb8bb01d59be4afd00692fa160082e") throw new IOException(SetupLanguage.T("Компонент Microsoft WebView2 повреждён."));
+            if (Hash(path) != Package.WebViewHash) throw new IOException(SetupLanguage.T("Компонент Microsoft WebView2 повреждён."));
             ProcessStartInfo info = new ProcessStartInfo(path, "/silent /install") { UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = directory };
             using (Process process = Process.Start(info)) {
                 // Waits up to 12 minutes for the runtime installer.
@@ -451,8 +451,8 @@ public static class Engine {
     public static void VerifyPayload() {
         // The hash covers the decompressed stream, matching the hash Install checks on the
         // extracted file.
-        using (Stream stream = Resource("payload")) using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress)) using (SHA256 sha = SHA256.Create()) if (Hex(sha.ComputeHash(gzip)) != "db59fdccf808d3c79d7372c11fae3a85a3aaaa081dabb2c57311c3479ad88a15") throw new IOException("Payload checksum failed");
-        using (Stream stream = Resource("webview")) using (SHA256 sha = SHA256.Create()) if (Hex(sha.ComputeHash(stream)) != "cf2f2445fef0c5c14e372045f84998771eeb8bb01d59be4afd00692fa160082e") throw new IOException("WebView checksum failed");
+        using (Stream stream = Resource("payload")) using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress)) using (SHA256 sha = SHA256.Create()) if (Hex(sha.ComputeHash(gzip)) != Package.LauncherHash) throw new IOException("Payload checksum failed");
+        using (Stream stream = Resource("webview")) using (SHA256 sha = SHA256.Create()) if (Hex(sha.ComputeHash(stream)) != Package.WebViewHash) throw new IOException("WebView checksum failed");
     }
 }
 }
