@@ -21,23 +21,27 @@ namespace CalbeRix.Tests
 
     public class UpdateTests
     {
-        static string Release(string content)
+        /// <summary>
+        /// Installs from the update server stand-in, which builds its manifest from content; the
+        /// file holds served when it is downloaded.
+        /// </summary>
+        static void InstallServed(string root, string version, string content, string served)
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Guid.NewGuid().ToString("N") + ".exe");
-            File.WriteAllText(path, content);
-            return path;
+            var release = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Guid.NewGuid().ToString("N") + ".exe");
+            File.WriteAllText(release, content);
+            using (var server = new UpdateServer(release, version))
+            {
+                UpdateRoute.To(server.Port);
+                File.WriteAllText(release, served);
+                InstallTests.Install(root, false);
+            }
         }
 
         [Fact]
         public void InstallTakesANewerVerifiedReleaseAndABundledInstallWontDowngradeIt()
         {
             var root = Windows10.NewFolder();
-            var release = Release("Ralmeto 1.10.2.12");
-            using (var server = new UpdateServer(release, "1.10.2.12"))
-            {
-                UpdateRoute.To(server.Port);
-                InstallTests.Install(root, false);
-            }
+            InstallServed(root, "1.10.2.12", "Ralmeto 1.10.2.12", "Ralmeto 1.10.2.12");
             var launcher = Path.Combine(root, "Ralmeto-launcher.exe");
             Assert.Equal("Ralmeto 1.10.2.12", File.ReadAllText(launcher));
             Assert.Equal("1.10.2.12", Engine.ReadMarker(root).Version);
@@ -49,13 +53,7 @@ namespace CalbeRix.Tests
         public void InstallRefusesAReleaseThatFailsVerificationAndLeavesNoFileBehind()
         {
             var root = Windows10.NewFolder();
-            var release = Release("Ralmeto 1.10.2.12");
-            using (var server = new UpdateServer(release, "1.10.2.12"))
-            {
-                UpdateRoute.To(server.Port);
-                File.WriteAllText(release, "Ralmeto 1.10.2.13");
-                Assert.Equal(SetupLanguage.T("Новая версия Ralmeto не прошла проверку подписи и целостности."), Assert.Throws<IOException>(() => InstallTests.Install(root, false)).Message);
-            }
+            Assert.Equal(SetupLanguage.T("Новая версия Ralmeto не прошла проверку подписи и целостности."), Assert.Throws<IOException>(() => InstallServed(root, "1.10.2.12", "Ralmeto 1.10.2.12", "Ralmeto 1.10.2.13")).Message);
             Assert.Empty(Directory.GetFileSystemEntries(root));
         }
 
@@ -63,11 +61,7 @@ namespace CalbeRix.Tests
         public void InstallKeepsTheBundledLauncherWhenTheServedVersionIsNotNewer()
         {
             var root = Windows10.NewFolder();
-            using (var server = new UpdateServer(Release("Ralmeto 1.10.2.11"), "1.10.2.11"))
-            {
-                UpdateRoute.To(server.Port);
-                InstallTests.Install(root, false);
-            }
+            InstallServed(root, "1.10.2.11", "Ralmeto 1.10.2.11", "Ralmeto 1.10.2.11");
             Assert.Equal(Package.LauncherHash, Engine.Hash(Path.Combine(root, "Ralmeto-launcher.exe")));
         }
 
