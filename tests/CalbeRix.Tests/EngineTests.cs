@@ -8,7 +8,7 @@ namespace CalbeRix.Tests
 {
     public class EngineTests
     {
-        const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Ralmeto";
+        internal const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Ralmeto";
         const string WebViewKey = @"Software\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}";
 
         [Fact]

@@ -9,7 +9,7 @@ namespace CalbeRix.Tests
 {
     public class InstallTests
     {
-        const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Ralmeto";
+        // The installer's four files, in the ordinal order that Files gives.
         static readonly string[] Installed = { "Ralmeto-launcher.exe", "Ralmeto.ico", "Uninstall.exe", "install.xml" };
 
         internal static List<string> Install(string root, bool bundled = true)
@@ -33,7 +33,7 @@ namespace CalbeRix.Tests
         {
             var root = Windows10.NewFolder();
             Assert.StartsWith("100 ", Install(root).Last());
-            Assert.Equal(Installed.OrderBy(n => n, StringComparer.Ordinal), Files(root));
+            Assert.Equal(Installed, Files(root));
             var marker = Engine.ReadMarker(root);
             Assert.Equal(Package.LauncherHash, Engine.Hash(Path.Combine(root, "Ralmeto-launcher.exe")));
             Assert.Equal(Package.LauncherHash, marker.LauncherHash);
@@ -62,13 +62,13 @@ namespace CalbeRix.Tests
                 {
                     Install(root);
                     File.WriteAllText(Path.Combine(root, "keep-me.txt"), "User file");
-                    using (var key = Registry.CurrentUser.CreateSubKey(UninstallKey)) key.SetValue("InstallLocation", location);
+                    using (var key = Registry.CurrentUser.CreateSubKey(EngineTests.UninstallKey)) key.SetValue("InstallLocation", location);
                     Engine.Uninstall(root, true, false, delegate { });
                     Assert.Equal(new[] { "keep-me.txt" }, Files(root));
-                    using (var key = Registry.CurrentUser.OpenSubKey(UninstallKey)) Assert.Equal(location != root, key != null);
+                    using (var key = Registry.CurrentUser.OpenSubKey(EngineTests.UninstallKey)) Assert.Equal(location != root, key != null);
                 }
             }
-            finally { Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false); }
+            finally { Registry.CurrentUser.DeleteSubKeyTree(EngineTests.UninstallKey, false); }
         }
 
         [Fact]
@@ -77,7 +77,7 @@ namespace CalbeRix.Tests
             var root = Windows10.NewFolder(); Install(root);
             File.AppendAllText(Path.Combine(root, "Ralmeto-launcher.exe"), "changed");
             Assert.Equal(SetupLanguage.T("Файл лаунчера изменён. Переустанови Ralmeto перед удалением."), Assert.Throws<IOException>(() => Engine.Uninstall(root, true, false, delegate { })).Message);
-            Assert.Equal(Installed.OrderBy(n => n, StringComparer.Ordinal), Files(root));
+            Assert.Equal(Installed, Files(root));
         }
 
         [Fact]
@@ -94,7 +94,7 @@ namespace CalbeRix.Tests
             {
                 File.WriteAllText(settings, "{\"gameDirectory\":\"" + refusal.Key + "\"}");
                 Assert.Equal(SetupLanguage.T(refusal.Value), Assert.Throws<IOException>(() => Engine.Uninstall(root, true, true, delegate { })).Message);
-                Assert.Equal(Installed.OrderBy(n => n, StringComparer.Ordinal), Files(root));
+                Assert.Equal(Installed, Files(root));
                 Assert.True(File.Exists(settings));
             }
             var game = Path.Combine(home, "Games-" + Guid.NewGuid().ToString("N"));

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using CalbeRix.Stubs;
 using System.Net;
 using System.Net.Sockets;
+using CalbeRix.Stubs;
 using Xunit;
 
 namespace CalbeRix.Tests
@@ -22,8 +22,8 @@ namespace CalbeRix.Tests
     public class UpdateTests
     {
         /// <summary>
-        /// Installs from the update server stand-in, which builds its manifest from content; the
-        /// file holds served when it is downloaded.
+        /// Installs from the update server stand-in, whose manifest describes content while the
+        /// file it serves holds served.
         /// </summary>
         static void InstallServed(string root, string version, string content, string served)
         {
