@@ -249,11 +249,12 @@ public static class Engine {
             // checks the same bytes that were parsed above.
             ProcessStartInfo verifierInfo = new ProcessStartInfo(verifier, "\"" + manifest + "\" \"" + partial + "\"");
             verifierInfo.UseShellExecute = false; verifierInfo.CreateNoWindow = true; verifierInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            Process verification = Process.Start(verifierInfo);
+            using (Process verification = Process.Start(verifierInfo)) {
             // The verifier gets 30 seconds. On timeout it is killed and the install fails rather
             // than using an unchecked file.
             if (verification == null || !verification.WaitForExit(30000)) { if (verification != null) { try { verification.Kill(); } catch {} } throw new IOException(SetupLanguage.T("Не удалось проверить подпись новой версии Ralmeto.")); }
             if (verification.ExitCode != 0) throw new IOException(SetupLanguage.T("Новая версия Ralmeto не прошла проверку подписи и целостности."));
+            }
             DownloadedRelease result = new DownloadedRelease { Path = partial, Version = version };
             // Clearing partial hands the verified file to the caller, so the finally block below
             // does not delete it. From here Install owns it and deletes it in its own finally if

@@ -59,7 +59,7 @@ namespace CalbeRix {
     // an output path was given.
     if(diagnostic){if(args.Length>1)File.WriteAllText(args[args.Length-1]+".error",exception.ToString());}
     else if(silent){try{File.WriteAllText(Path.Combine(Path.GetTempPath(),"CalbeRix.error.log"),exception.Message);}catch(IOException){}catch(UnauthorizedAccessException){}}
-    else MessageBox.Show(exception.Message,"Ralmeto",MessageBoxButton.OK,MessageBoxImage.Asterisk);
+    else MessageBox.Show(exception.Message,"Ralmeto",MessageBoxButton.OK,MessageBoxImage.Error);
     return 1; }
   }
  }
