@@ -115,7 +115,7 @@ public static class Engine {
         string temporary = Path.Combine(root, ".ralmeto-" + Guid.NewGuid().ToString("N") + ".tmp");
         try {
             // With no download, the recorded version is the one the bundled payload carries.
-            string installedVersionText = downloaded == null ? "1.10.2.11" : downloaded.Version;
+            string installedVersionText = downloaded == null ? Package.Version : downloaded.Version;
             // Refuses a downgrade but allows reinstalling the same version. installedVersion stays
             // null when there is no marker or its version does not parse, and then nothing is
             // compared.
@@ -188,7 +188,7 @@ public static class Engine {
         try {
             progress(15, SetupLanguage.T("Проверяем последнюю версию Ralmeto"));
             System.Net.HttpWebRequest manifestRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(UpdateManifestUrl);
-            manifestRequest.Method = "GET"; manifestRequest.Timeout = 12000; manifestRequest.ReadWriteTimeout = 20000; manifestRequest.UserAgent = "CalbeRix/1.10.2.11";
+            manifestRequest.Method = "GET"; manifestRequest.Timeout = 12000; manifestRequest.ReadWriteTimeout = 20000; manifestRequest.UserAgent = "CalbeRix/" + Package.Version;
             string json;
             using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)manifestRequest.GetResponse()) {
                 if (response.ContentLength > 65536) throw new IOException(SetupLanguage.T("Манифест обновления слишком большой."));
@@ -206,7 +206,7 @@ public static class Engine {
             Version remote, current;
             // Returning null means the bundled payload is installed. This also happens when the
             // remote version is equal to or older than the bundled one.
-            if (!Version.TryParse(version, out remote) || !Version.TryParse("1.10.2.11", out current) || remote <= current) return null;
+            if (!Version.TryParse(version, out remote) || !Version.TryParse(Package.Version, out current) || remote <= current) return null;
             Uri uri;
             // The URL must be https on the same host, with a path naming the exact manifest
             // version. Size must be within 1 to 367001600 bytes, and the hash must have 64
@@ -224,7 +224,7 @@ public static class Engine {
             using (FileStream target = File.Create(verifier)) source.CopyTo(target);
             progress(17, SetupLanguage.T("Скачиваем Ralmeto ") + version);
             System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(uri);
-            request.Method = "GET"; request.Timeout = 20000; request.ReadWriteTimeout = 120000; request.UserAgent = "CalbeRix/1.10.2.11";
+            request.Method = "GET"; request.Timeout = 20000; request.ReadWriteTimeout = 120000; request.UserAgent = "CalbeRix/" + Package.Version;
             using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse())
             using (Stream input = response.GetResponseStream())
             using (FileStream output = new FileStream(partial, FileMode.CreateNew, FileAccess.Write, FileShare.None, 64*1024, FileOptions.WriteThrough)) {
