@@ -190,7 +190,7 @@ public static class Engine {
             System.Net.HttpWebRequest manifestRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(UpdateManifestUrl);
             manifestRequest.Method = "GET"; manifestRequest.Timeout = 12000; manifestRequest.ReadWriteTimeout = 20000; manifestRequest.UserAgent = "CalbeRix/" + Package.Version;
             string json;
-            using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)manifestRequest.GetResponse()) {
+            using (System.Net.WebResponse response = manifestRequest.GetResponse()) {
                 if (response.ContentLength > 65536) throw new IOException(SetupLanguage.T("Манифест обновления слишком большой."));
                 using (Stream stream = response.GetResponseStream()) using (StreamReader reader = new StreamReader(stream)) json = reader.ReadToEnd();
             }
@@ -225,7 +225,7 @@ public static class Engine {
             progress(17, SetupLanguage.T("Скачиваем Ralmeto ") + version);
             System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(uri);
             request.Method = "GET"; request.Timeout = 20000; request.ReadWriteTimeout = 120000; request.UserAgent = "CalbeRix/" + Package.Version;
-            using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse())
+            using (System.Net.WebResponse response = request.GetResponse())
             using (Stream input = response.GetResponseStream())
             using (FileStream output = new FileStream(partial, FileMode.CreateNew, FileAccess.Write, FileShare.None, 64*1024, FileOptions.WriteThrough)) {
                 byte[] buffer = new byte[64*1024]; long total = 0; int read;

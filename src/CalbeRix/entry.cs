@@ -74,8 +74,7 @@ namespace CalbeRix {
    SetupLanguage.Apply(Window);ApplyWindowChrome(Engine.IsWindows11);
    using(var s=Engine.Resource("image")){var i=new BitmapImage();i.BeginInit();i.CacheOption=BitmapCacheOption.OnLoad;i.StreamSource=s;i.EndInit();i.Freeze();Window.Icon=i;}
    Get<TextBox>("InstallPath").Text=remove??Engine.DefaultPath;
-   var hasWebView=Engine.HasWebView();
-   Get<TextBlock>("WebViewStatus").Text=hasWebView?SetupLanguage.T("Уже установлен"):SetupLanguage.T("Установим сами");
+   Get<TextBlock>("WebViewStatus").Text=Engine.HasWebView()?SetupLanguage.T("Уже установлен"):SetupLanguage.T("Установим сами");
    Get<Button>("CloseButton").Click+=delegate{if(!busy)Window.Close();};
    Get<FrameworkElement>("DragRegion").MouseLeftButtonDown+=delegate(object sender,MouseButtonEventArgs e){if(e.ButtonState==MouseButtonState.Pressed)Window.DragMove();};
    // For example, choosing "D:\Games" gives "D:\Games\Ralmeto". A folder already named Ralmeto,
@@ -127,8 +126,7 @@ namespace CalbeRix {
    bool removeData=remove!=null&&Get<CheckBox>("RemoveUserData").IsChecked==true;
    if(removeData){
     try{
-     var targets=Engine.UserDataTargets();
-     var details=string.Join("\n",targets.ToArray());
+     var details=string.Join("\n",Engine.UserDataTargets().ToArray());
      // Any answer other than Yes returns before busy is set, so the welcome screen stays usable.
      if(MessageBox.Show(Window,SetupLanguage.T("Будут безвозвратно удалены Minecraft, миры, моды, аккаунты и настройки из этих папок:")+"\n\n"+details+"\n\n"+SetupLanguage.T("Продолжить?"),SetupLanguage.T("Удалить все данные Ralmeto"),MessageBoxButton.YesNo,MessageBoxImage.Warning)!=MessageBoxResult.Yes)return;
     }catch(Exception exception){Get<TextBlock>("ErrorText").Text=exception.Message;return;}
